@@ -57,7 +57,22 @@ namespace CaoProvSAPIoTPlatform
 
         private void InitializeSystemVariableMap()
         {
-
+            try
+            {
+                ParentObjectType type;
+                type = ParentObjectType.Controller;
+                string[][] arr = new string[][] {
+                    new string[]{ SAPIoTDefine.SECURITY_PROTOCOLTYPE }
+                };
+                for (int i = 0; i < arr.Length; i++)
+                {
+                    AddSystemVariable(type, arr[i][0]);
+                }
+            }
+            catch (Exception e)
+            {
+                throw new ArgumentException(e.Message);
+            }
         }
 
         private void AddUserVariable(ParentObjectType type, string name)
