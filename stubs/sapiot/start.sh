@@ -27,9 +27,9 @@ secret=$(cat secret)
 cp ca.crt /usr/local/share/ca-certificates/iot-service-stand-in.crt
 update-ca-certificates >/dev/null 2>&1
 
-for pidfile in mosquitto.pid gateway.pid; do
-  [ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
-done
+# The gateway runs in a process group of its own, with its mosquitto_sub.
+[ -f gateway.pid ] && kill -- "-$(cat gateway.pid)" 2>/dev/null || true
+[ -f mosquitto.pid ] && kill "$(cat mosquitto.pid)" 2>/dev/null || true
 sleep 0.5
 
 cat > mosquitto.conf <<CONF
@@ -44,7 +44,7 @@ require_certificate true
 tls_version tlsv1.2
 allow_anonymous true
 CONF
-mosquitto -c mosquitto.conf -d
+mosquitto -c mosquitto.conf -d 2>>mosquitto.log
 
 wait_port() {
   for _ in $(seq 50); do
@@ -55,7 +55,7 @@ wait_port() {
   return 1
 }
 wait_port 8883
-nohup python3 "$here/gateway.py" "$run" > gateway.log 2>&1 &
+setsid python3 "$here/gateway.py" "$run" > gateway.log 2>&1 &
 echo $! > gateway.pid
 wait_port 443
 
