@@ -28,7 +28,16 @@ namespace CaoHost
                 return 2;
             }
             Program host = new Program();
-            CaoManagedProvControllerBase controller = new CaoEngine().AddController("SAPIoT", "CaoProv.SAP.IoTPlatform", "", args[0]);
+            CaoManagedProvControllerBase controller;
+            try
+            {
+                controller = new CaoEngine().AddController("SAPIoT", "CaoProv.SAP.IoTPlatform", "", args[0]);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("connect failed: " + e.Message);
+                return 1;
+            }
             controller.Advise(host);
             Console.WriteLine("connected");
             Console.WriteLine("@SECURITY_PROTOCOLTYPE = " + controller.AddVariable("@SECURITY_PROTOCOLTYPE", "").Value);

@@ -84,9 +84,9 @@ namespace CAO
                 {
                     server.EntryPoint.Invoke(null, new object[] { new string[] { "-Embedding" } });
                 }
-                catch (Exception e)
+                catch (TargetInvocationException e)
                 {
-                    Console.Error.WriteLine(e);
+                    Console.Error.WriteLine(e.InnerException);
                 }
             });
             thread.IsBackground = true;
