@@ -67,27 +67,36 @@ namespace uPLibrary.Networking.M2Mqtt
         public byte Connect(string clientId)
         {
             _tcp = new TcpClient(_host, _port);
-            _stream = _tcp.GetStream();
-            if (_secure)
+            byte[] connack;
+            try
             {
-                SslStream ssl = new SslStream(_stream, false);
-                ssl.AuthenticateAsClient(_host, new X509CertificateCollection { _clientCertificate },
-                    (SslProtocols)_sslProtocol, true);
-                _stream = ssl;
+                _stream = _tcp.GetStream();
+                if (_secure)
+                {
+                    SslStream ssl = new SslStream(_stream, false);
+                    ssl.AuthenticateAsClient(_host, new X509CertificateCollection { _clientCertificate },
+                        (SslProtocols)_sslProtocol, true);
+                    _stream = ssl;
+                }
+
+                List<byte> body = new List<byte>();
+                AddString(body, "MQTT");
+                body.Add((byte)ProtocolVersion);
+                body.Add(0x02);
+                AddId(body, KeepAliveSeconds);
+                AddString(body, clientId);
+                Send(CONNECT << 4, body);
+
+                byte header;
+                connack = ReadPacket(out header);
+                if (header >> 4 != CONNACK || connack.Length != 2)
+                    throw new IOException("No CONNACK from " + _host);
             }
-
-            List<byte> body = new List<byte>();
-            AddString(body, "MQTT");
-            body.Add((byte)ProtocolVersion);
-            body.Add(0x02);
-            AddId(body, KeepAliveSeconds);
-            AddString(body, clientId);
-            Send(CONNECT << 4, body);
-
-            byte header;
-            byte[] connack = ReadPacket(out header);
-            if (header >> 4 != CONNACK || connack.Length != 2)
-                throw new IOException("No CONNACK from " + _host);
+            catch
+            {
+                Close();
+                throw;
+            }
             if (connack[1] != 0)
             {
                 Close();
