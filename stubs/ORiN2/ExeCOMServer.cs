@@ -12,21 +12,17 @@ namespace ORiN2.ManagedCaoProvBase
         /// </summary>
         internal static readonly object Sync = new object();
 
-        private readonly Type _classType;
         private int _made;
         private int _live;
 
         private ExeCOMServer(Type classType)
         {
-            _classType = classType;
+            ClassType = classType;
         }
 
         public static ExeCOMServer Instance { get; private set; }
 
-        internal Type ClassType
-        {
-            get { return _classType; }
-        }
+        internal Type ClassType { get; }
 
         /// <summary>
         /// True from the start of Run until it returns: the time the class can be asked for.
@@ -63,7 +59,7 @@ namespace ORiN2.ManagedCaoProvBase
         /// </summary>
         internal CaoManagedProvBase CreateInstance()
         {
-            CaoManagedProvBase instance = (CaoManagedProvBase)Activator.CreateInstance(_classType);
+            CaoManagedProvBase instance = (CaoManagedProvBase)Activator.CreateInstance(ClassType);
             _made++;
             _live++;
             instance.Released = () =>
