@@ -20,6 +20,8 @@ namespace CaoProvSAPIoTPlatform
         {
         }
         CaoManagedProvController _provCtrl;
+        string _strCapabilityPath;
+        string _strSensorPath;
 
         #region override methods of CaoManagedProvObjectBase
 
@@ -47,10 +49,13 @@ namespace CaoProvSAPIoTPlatform
                 throw new ArgumentException();
             }
 
-            _provCtrl = (CaoManagedProvController)parent;
-            // This runs before the name is validated, so even a variable that ends up rejected has
-            // already overwritten the IDs on the shared connection.
-            _provCtrl._clsSapIoTCtrl.SetVariableOption(strCapabilityPath, strSensorPath);
+            // Only a variable under the controller is sent, so it alone keeps the controller.
+            _provCtrl = parent as CaoManagedProvController;
+            // The connection holds one pair of IDs for all its variables, so each variable keeps
+            // its own and sets them again before each write.
+            _strCapabilityPath = strCapabilityPath;
+            _strSensorPath = strSensorPath;
+            _provCtrl?._clsSapIoTCtrl.SetVariableOption(strCapabilityPath, strSensorPath);
 
             // Names starting with "@" are system variables; every other name is a user variable.
             if (this.Name.StartsWith("@"))
@@ -334,6 +339,7 @@ namespace CaoProvSAPIoTPlatform
                 case ParentObjectType.Controller:
                     if (_provCtrl._clsSapIoTCtrl != null) 
                     {
+                        _provCtrl._clsSapIoTCtrl.SetVariableOption(_strCapabilityPath, _strSensorPath);
                         _provCtrl._clsSapIoTCtrl.PublishMessage(value);
                     }
                     else 

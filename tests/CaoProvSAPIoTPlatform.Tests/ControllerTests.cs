@@ -57,7 +57,11 @@ namespace CaoProvSAPIoTPlatform.Tests
             var controller = new CaoManagedProvController();
 
             Assert.Equal(new[] { "@SECURITY_PROTOCOLTYPE" }, (string[])controller.VariableNames);
-            Assert.Empty((string[])controller.AddTask("task", "").VariableNames);
+            var task = controller.AddTask("task", "");
+            Assert.Empty((string[])task.VariableNames);
+            // A variable can be made under a task; only the controller's variables are sent.
+            var count = task.AddVariable("count", "");
+            Assert.Throws<NotImplementedException>(() => count.Value = "1");
             Assert.Empty((string[])controller.AddFile("file", "").VariableNames);
             Assert.Empty((string[])controller.AddExtension("extension", "").VariableNames);
         }

@@ -64,11 +64,13 @@ namespace CaoProvSAPIoTPlatform.Tests
             controller.Connect("ctrl", Service.Option(id, "device.pem") + ",Protocol=2");
 
             string value = "{\"t\":\"" + Guid.NewGuid().ToString("N") + "\"}";
-            controller.AddVariable("temperature", MeasureOption).Value = value;
+            var temperature = controller.AddVariable("temperature", MeasureOption);
+            // A variable made later keeps its own IDs and does not change those of the first.
+            var raw = controller.AddVariable("raw", "");
+            temperature.Value = value;
             Assert.Equal("{\"capabilityAlternateId\": \"cap\", \"sensorAlternateId\": \"sensor\", \"measures\":[" + value + "] }",
                 Service.WaitForRecord("https", id, value));
 
-            var raw = controller.AddVariable("raw", "");
             var error = Assert.ThrowsAny<Exception>(() => raw.Value = "not json");
             Assert.Equal("HTTP PostRequest Failed.", error.Message);
             controller.Disconnect();
