@@ -200,7 +200,7 @@ namespace CaoProvSAPIoTPlatform
             }
             catch (Exception)
             {
-                throw new Exception();
+                throw;
             }
         }
 

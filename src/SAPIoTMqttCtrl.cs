@@ -202,7 +202,8 @@ namespace CaoProvSAPIoTPlatform
             }
             catch (Exception)
             {
-                throw new Exception(SAPIoTErrorDefine.E_EXCEPTION_FAILED_RECEIVE);
+                // This runs on the MQTT client's thread, where an exception would end the process,
+                // so an acknowledgement that cannot be forwarded is dropped.
             }
         }
         #endregion
