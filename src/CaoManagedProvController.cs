@@ -323,7 +323,7 @@ namespace CaoProvSAPIoTPlatform
         }
 
         /// <summary>
-        /// Returns false on any invalid option. Protocol must parse to 1 or 2. Protocol "1" checks
+        /// Returns false on any invalid option. Protocol must parse to 1 or 2. Protocol 1 checks
         /// QoS between QOS_LEVEL_0 and QOS_LEVEL_2 and requires EventDisable to be "true" or
         /// "false". Any other value checks only that the timeout is an integer no lower than
         /// TIMEOUT_MINVALUE.
@@ -339,9 +339,8 @@ namespace CaoProvSAPIoTPlatform
                 nValue > int.Parse("2"))
                 return false;
 
-            // Compares the raw string, so a protocol such as "01" passes the range check above yet
-            // goes to the timeout branch.
-            if (param.Protocol == "1")
+            // Compares the parsed number, so a protocol such as "01" is checked as MQTT too.
+            if (nValue == int.Parse(SAPIoTDefine.PROTOCOL_MQTT))
             {
                 if (!int.TryParse(param.Qos, out nValue))
                     return false;

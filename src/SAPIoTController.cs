@@ -24,12 +24,13 @@ namespace CaoProvSAPIoTPlatform
         #region Create Connection
 
         /// <summary>
-        /// Any protocol value other than "2" (HTTPS), including empty or unknown text, falls back
-        /// to MQTT.
+        /// Any protocol value that does not parse to 2 (HTTPS), including empty or unknown text,
+        /// falls back to MQTT.
         /// </summary>
         public void Connect(SAPIoTDefine.ConnectParam param)
         {
-            if (param.Protocol == SAPIoTDefine.PROTOCOL_HTTPS)
+            int nProtocol;
+            if (int.TryParse(param.Protocol, out nProtocol) && nProtocol == int.Parse(SAPIoTDefine.PROTOCOL_HTTPS))
             {
                 _clsAccessCtrl = new SAPIoTHttpCtrl(this, param);
             }

@@ -53,10 +53,11 @@ namespace CaoProvSAPIoTPlatform
                 // Line breaks are removed so the wrapped body stays on one line.
                 strMsg = strMsg.Replace(SAPIoTDefine.PUT_NEWLINE_CR, "").Replace(SAPIoTDefine.PUT_NEWLINE_LF, "");
                 // Text that already starts with "{" or "[" is treated as JSON and inserted as it
-                // is; anything else is quoted and wrapped as a one-element array.
+                // is; anything else is quoted, its backslashes and quotes escaped, and wrapped as a
+                // one-element array.
                 if (strMsg.StartsWith(SAPIoTDefine.PUT_LARGE_BRACKET) == false && strMsg.StartsWith(SAPIoTDefine.PUT_MEDIUM_BRACKET) == false)
                 {
-                    strMsg = "[\"" + strMsg + "\"]";
+                    strMsg = "[\"" + strMsg.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"]";
                 }
                 strMsg = SAPIoTDefine.PUT_LARGE_BRACKET + string.Format(SAPIoTDefine.MSG_FORMAT,
                     _connectParam.CapaId, _connectParam.SensorId) + SAPIoTDefine.PUT_MEDIUM_BRACKET + strMsg + "] }";

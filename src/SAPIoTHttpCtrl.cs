@@ -68,11 +68,10 @@ namespace CaoProvSAPIoTPlatform
             }
             finally
             {
-                // Global init and cleanup are paired per request. If the failure happens before
-                // slist is assigned, FreeAll is called on null, and that exception replaces the
-                // connection error.
+                // Global init and cleanup are paired per request; slist is still null when the
+                // failure comes before it is assigned.
                 Curl.GlobalCleanup();
-                slist.FreeAll();
+                slist?.FreeAll();
             }
         }
         #endregion
@@ -126,9 +125,8 @@ namespace CaoProvSAPIoTPlatform
                         // set param
                         httpEasy.SetOpt(CURLoption.CURLOPT_POST, true);
                         httpEasy.SetOpt(CURLoption.CURLOPT_POSTFIELDS, strMsg);
-                        // The size is a count of UTF-16 characters, which matches the byte count
-                        // only for ASCII text.
-                        httpEasy.SetOpt(CURLoption.CURLOPT_POSTFIELDSIZE, strMsg.Length);
+                        // The size is the byte count of the UTF-8 text that is posted.
+                        httpEasy.SetOpt(CURLoption.CURLOPT_POSTFIELDSIZE, System.Text.Encoding.UTF8.GetByteCount(strMsg));
                         // The client certificate is loaded as PEM and the secret key is used as
                         // its passphrase.
                         httpEasy.SetOpt(CURLoption.CURLOPT_SSLCERT, _connectParam.CertPath);
@@ -161,7 +159,7 @@ namespace CaoProvSAPIoTPlatform
                 finally
                 {
                     Curl.GlobalCleanup();
-                    slist.FreeAll();
+                    slist?.FreeAll();
                 }
             });
         }
