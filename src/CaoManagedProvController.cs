@@ -279,12 +279,12 @@ namespace CaoProvSAPIoTPlatform
             List<string> lstrName = new List<string>();
             foreach (SystemVariableInfo info in systemVariableMap.Keys)
             {
-                if (info.ParentObject == 0)
+                if (info.ParentObject == ParentObjectType.Controller)
                     lstrName.Add(info.Name);
             }
             foreach (UserVariableInfo info in userVariableMap.Keys)
             {
-                if (info.ParentObject == 0 && !info.Name.ToUpper().Equals(SAPIoTDefine.PUT_CONTROL))
+                if (info.ParentObject == ParentObjectType.Controller && !info.Name.ToUpper().Equals(SAPIoTDefine.PUT_CONTROL))
                     lstrName.Add(info.Name);
             }
 
@@ -335,8 +335,8 @@ namespace CaoProvSAPIoTPlatform
 
             if (!int.TryParse(param.Protocol, out nValue))
                 return false;
-            if (nValue < int.Parse("1") ||
-                nValue > int.Parse("2"))
+            if (nValue < int.Parse(SAPIoTDefine.PROTOCOL_MQTT) ||
+                nValue > int.Parse(SAPIoTDefine.PROTOCOL_HTTPS))
                 return false;
 
             // Compares the parsed number, so a protocol such as "01" is checked as MQTT too.
