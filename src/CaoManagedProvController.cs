@@ -59,8 +59,7 @@ namespace CaoProvSAPIoTPlatform
         {
             try
             {
-                ParentObjectType type;
-                type = ParentObjectType.Controller;
+                ParentObjectType type = ParentObjectType.Controller;
                 string[][] arr = new string[][] {
                     new string[]{ SAPIoTDefine.SECURITY_PROTOCOLTYPE }
                 };
@@ -89,8 +88,7 @@ namespace CaoProvSAPIoTPlatform
         {
             try
             {
-                ParentObjectType type;
-                type = ParentObjectType.Controller;
+                ParentObjectType type = ParentObjectType.Controller;
                 string[][] arr = new string[][] { 
                     new string[]{ SAPIoTDefine.PUT_CONTROL} 
                 };

@@ -27,7 +27,7 @@ namespace CaoProvSAPIoTPlatform
                 using (Easy httpEasy = new Easy())
                 {
                     var splitted = _connectParam.Hostname.Split(new char[] { SAPIoTDefine.OPTION_SPLIT });
-                    string theURL = string.Format(SAPIoTDefine.HTTP_CONNECT_URL, _connectParam.Hostname, splitted[0].ToString());
+                    string theURL = string.Format(SAPIoTDefine.HTTP_CONNECT_URL, _connectParam.Hostname, splitted[0]);
                     httpEasy.SetOpt(CURLoption.CURLOPT_URL, theURL);
                     httpEasy.SetOpt(CURLoption.CURLOPT_TIMEOUT, _connectParam.RequestTimeOut);
 

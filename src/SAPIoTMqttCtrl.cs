@@ -157,7 +157,7 @@ namespace CaoProvSAPIoTPlatform
                 // QoS must be numeric text; a value that does not parse makes the publish fail.
                 var byQos = byte.Parse(this._connectParam.Qos);
 
-                await System.Threading.Tasks.Task<ushort>.Run
+                await System.Threading.Tasks.Task.Run
                     (() => { return this._mqttClient.Publish(this._strPublishTopic, System.Text.Encoding.UTF8.GetBytes(strData), byQos, false); });
 
             }
