@@ -134,42 +134,42 @@ namespace CaoProvSAPIoTPlatform
             try
             {
 
-                SAPIoTDefine.ConnectParam _connectParam = new SAPIoTDefine.ConnectParam();
+                SAPIoTDefine.ConnectParam connectParam = new SAPIoTDefine.ConnectParam();
 
                 OptionStringParser optString = new OptionStringParser(bstrOption);
 
-                _connectParam.AlternateId = optString[SAPIoTDefine.OPTION_ALTID];
-                _connectParam.Hostname = optString[SAPIoTDefine.OPTION_HOSTNAME];
-                _connectParam.SecretKey = optString[SAPIoTDefine.OPTION_SECRET];
-                _connectParam.CertPath = optString[SAPIoTDefine.OPTION_CERT];
+                connectParam.AlternateId = optString[SAPIoTDefine.OPTION_ALTID];
+                connectParam.Hostname = optString[SAPIoTDefine.OPTION_HOSTNAME];
+                connectParam.SecretKey = optString[SAPIoTDefine.OPTION_SECRET];
+                connectParam.CertPath = optString[SAPIoTDefine.OPTION_CERT];
 
-                _connectParam.Protocol = optString[SAPIoTDefine.OPTION_PROTOCOL];
-                _connectParam.RequestTimeOut = optString[SAPIoTDefine.OPTION_TIMEOUT];
-                _connectParam.Qos = optString[SAPIoTDefine.OPTION_QOS];
-                _connectParam.EventDisable = optString[SAPIoTDefine.OPTION_EVENTDISABLE];
+                connectParam.Protocol = optString[SAPIoTDefine.OPTION_PROTOCOL];
+                connectParam.RequestTimeOut = optString[SAPIoTDefine.OPTION_TIMEOUT];
+                connectParam.Qos = optString[SAPIoTDefine.OPTION_QOS];
+                connectParam.EventDisable = optString[SAPIoTDefine.OPTION_EVENTDISABLE];
 
                 // Defaults must be applied before validation so that omitted protocol, QoS,
                 // timeout and event options pass the checks.
-                SetDefaultParam(ref _connectParam);
+                SetDefaultParam(ref connectParam);
 
                 // Id, host, secret and certificate path have no defaults and must be present and
                 // non-blank.
-                if (string.IsNullOrWhiteSpace(_connectParam.AlternateId) ||
-                    string.IsNullOrWhiteSpace(_connectParam.Hostname) ||
-                    string.IsNullOrWhiteSpace(_connectParam.SecretKey) ||
-                    string.IsNullOrWhiteSpace(_connectParam.CertPath))
+                if (string.IsNullOrWhiteSpace(connectParam.AlternateId) ||
+                    string.IsNullOrWhiteSpace(connectParam.Hostname) ||
+                    string.IsNullOrWhiteSpace(connectParam.SecretKey) ||
+                    string.IsNullOrWhiteSpace(connectParam.CertPath))
                     throw new ArgumentException();
 
-                if (!CheckSetParamater(_connectParam))
+                if (!CheckSetParamater(connectParam))
                     throw new ArgumentException();
 
                 // The certificate path must name an existing file at connect time.
-                if (!File.Exists(_connectParam.CertPath))
+                if (!File.Exists(connectParam.CertPath))
                     throw new ArgumentException();
 
                 _clsSapIoTCtrl = new SAPIoTController(this);
 
-                _clsSapIoTCtrl.Connect(_connectParam);
+                _clsSapIoTCtrl.Connect(connectParam);
             }
             catch (ArgumentException e)
             {

@@ -20,8 +20,8 @@ namespace CaoProvSAPIoTPlatform
         {
         }
         CaoManagedProvController _provCtrl;
-        string _strCapabilityPath;
-        string _strSensorPath;
+        string _strCapabilityId;
+        string _strSensorId;
 
         #region override methods of CaoManagedProvObjectBase
 
@@ -34,17 +34,17 @@ namespace CaoProvSAPIoTPlatform
         {
             //Xml形式のStringをConnectProviderの個別Varの設定
             var optionParam = new OptionStringParser(bstrOption);
-            var strCapabilityPath = optionParam[OPTION_CAPABILITY_ALTERNATEID];
-            var strSensorPath = optionParam[OPTION_SENSOR_ALTERNATEID];
+            var strCapabilityId = optionParam[OPTION_CAPABILITY_ALTERNATEID];
+            var strSensorId = optionParam[OPTION_SENSOR_ALTERNATEID];
             // An empty option string clears both IDs, so later writes are sent as raw text rather
             // than wrapped as measures; a non-empty option must carry both IDs or the variable is
             // rejected.
             if (string.IsNullOrWhiteSpace(bstrOption))
             {
-                strCapabilityPath = string.Empty;
-                strSensorPath = string.Empty;
+                strCapabilityId = string.Empty;
+                strSensorId = string.Empty;
             }
-            else if (string.IsNullOrWhiteSpace(strCapabilityPath) || string.IsNullOrWhiteSpace(strSensorPath))
+            else if (string.IsNullOrWhiteSpace(strCapabilityId) || string.IsNullOrWhiteSpace(strSensorId))
             {
                 throw new ArgumentException();
             }
@@ -53,9 +53,9 @@ namespace CaoProvSAPIoTPlatform
             _provCtrl = parent as CaoManagedProvController;
             // The connection holds one pair of IDs for all its variables, so each variable keeps
             // its own and sets them again before each write.
-            _strCapabilityPath = strCapabilityPath;
-            _strSensorPath = strSensorPath;
-            _provCtrl?._clsSapIoTCtrl.SetVariableOption(strCapabilityPath, strSensorPath);
+            _strCapabilityId = strCapabilityId;
+            _strSensorId = strSensorId;
+            _provCtrl?._clsSapIoTCtrl.SetVariableOption(strCapabilityId, strSensorId);
 
             // Names starting with "@" are system variables; every other name is a user variable.
             if (this.Name.StartsWith("@"))
@@ -339,7 +339,7 @@ namespace CaoProvSAPIoTPlatform
                 case ParentObjectType.Controller:
                     if (_provCtrl._clsSapIoTCtrl != null) 
                     {
-                        _provCtrl._clsSapIoTCtrl.SetVariableOption(_strCapabilityPath, _strSensorPath);
+                        _provCtrl._clsSapIoTCtrl.SetVariableOption(_strCapabilityId, _strSensorId);
                         _provCtrl._clsSapIoTCtrl.PublishMessage(value);
                     }
                     else 

@@ -44,9 +44,9 @@ namespace CaoProvSAPIoTPlatform
                     httpEasy.SetOpt(CURLoption.CURLOPT_SSL_VERIFYPEER, true);
 
                     // set proxy
-                    Uri registryProxy = new Uri(theURL);
-                    Uri systemProxy = WebRequest.GetSystemWebProxy().GetProxy(registryProxy);
-                    if (registryProxy.Host != systemProxy.Host)
+                    Uri requestUri = new Uri(theURL);
+                    Uri systemProxy = WebRequest.GetSystemWebProxy().GetProxy(requestUri);
+                    if (requestUri.Host != systemProxy.Host)
                     {
                         httpEasy.SetOpt(CURLoption.CURLOPT_PROXY, systemProxy.Host);
                         httpEasy.SetOpt(CURLoption.CURLOPT_PROXYPORT, systemProxy.Port);
@@ -85,7 +85,7 @@ namespace CaoProvSAPIoTPlatform
 
                 // Wait wraps any failure in an AggregateException; the first inner exception is
                 // rethrown as it is.
-                SendMessageSync(strMsg).Wait();
+                SendMessageAsync(strMsg).Wait();
             }
             catch (AggregateException expAggregate)
             {
@@ -100,7 +100,7 @@ namespace CaoProvSAPIoTPlatform
             }
         }
 
-        private async System.Threading.Tasks.Task SendMessageSync(String strMsg)
+        private async System.Threading.Tasks.Task SendMessageAsync(String strMsg)
         {
             await System.Threading.Tasks.Task.Run(() =>
             {
@@ -134,9 +134,9 @@ namespace CaoProvSAPIoTPlatform
                         httpEasy.SetOpt(CURLoption.CURLOPT_SSLCERTPASSWD, _connectParam.SecretKey);
 
                         // set proxy
-                        Uri registryProxy = new Uri(theURL);
-                        Uri systemProxy = WebRequest.GetSystemWebProxy().GetProxy(registryProxy);
-                        if (registryProxy.Host != systemProxy.Host)
+                        Uri requestUri = new Uri(theURL);
+                        Uri systemProxy = WebRequest.GetSystemWebProxy().GetProxy(requestUri);
+                        if (requestUri.Host != systemProxy.Host)
                         {
                             httpEasy.SetOpt(CURLoption.CURLOPT_PROXY, systemProxy.Host);
                             httpEasy.SetOpt(CURLoption.CURLOPT_PROXYPORT, systemProxy.Port);

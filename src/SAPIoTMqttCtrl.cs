@@ -128,7 +128,7 @@ namespace CaoProvSAPIoTPlatform
             {
                 var strMsg = CheckMessage(objValue);
 
-                this.SendMessageSync(strMsg).Wait();
+                this.SendMessageAsync(strMsg).Wait();
             }
             catch (AggregateException expAggregate)
             {
@@ -143,7 +143,7 @@ namespace CaoProvSAPIoTPlatform
             }
         }
 
-        private async System.Threading.Tasks.Task SendMessageSync(String strData)
+        private async System.Threading.Tasks.Task SendMessageAsync(String strData)
         {
             try
             {
